@@ -1,0 +1,9 @@
+namespace Lorvevia.Core.CrossCuttingConcerns.Logging.Serilog.ConfigurationModels;
+
+/// <summary>
+/// Bound from configuration; the connection string is used as given.
+/// </summary>
+public class OracleConfiguration
+{
+    public string ConnectionString { get; set; }
+}
