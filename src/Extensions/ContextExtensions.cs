@@ -11,7 +11,7 @@ public static class ContextExtensions
     public static DbSet<T> Set<T>(this DbContext context, Type t) where T : class
     {
         // MakeGenericMethod method need to be called in referring exact class instance 
-        return (DbSet<T>)context.GetType().GetMethod("Set").MakeGenericMethod(t).Invoke(context, null);
+        return (DbSet<T>)context.GetType().GetMethod("Set", Type.EmptyTypes).MakeGenericMethod(t).Invoke(context, null);
     }
 
     /// <summary>
@@ -22,6 +22,6 @@ public static class ContextExtensions
     {
         var entityType = context.Model.FindEntityType(typeName);
         // OfType keeps only rows assignable to T, filtering derived or unrelated types.
-        return ((IQueryable)context.GetType().GetMethod("Set").MakeGenericMethod(entityType.ClrType).Invoke(context, null)!).OfType<T>();
+        return ((IQueryable)context.GetType().GetMethod("Set", Type.EmptyTypes).MakeGenericMethod(entityType.ClrType).Invoke(context, null)!).OfType<T>();
     }
 }

@@ -78,10 +78,10 @@ namespace Lorvevia.Core.Extensions
                 case LorveviaApiException apiException:
                     // A blank message falls back to the error type's value, so the log entry and
                     // the reply's error list are never empty.
-                    _logger.LogError(apiException, string.IsNullOrWhiteSpace(apiException.Message) ? apiException.Type.Value : apiException.Message);
+                    _logger.LogError(apiException, string.IsNullOrWhiteSpace(apiException.Message) ? apiException.ApiExceptionType.Value : apiException.Message);
                     // The status code comes from the exception itself, unlike the other branches,
                     // which use fixed codes.
-                    response = _apiResponseFactory.CreateErrorResponse<object>($"Api exception: {apiException.Type.Value}", new List<string>(1) { string.IsNullOrWhiteSpace(apiException.Message) ? apiException.Type.Value : apiException.Message }, (int)apiException.StatusCode);
+                    response = _apiResponseFactory.CreateErrorResponse<object>($"Api exception: {apiException.ApiExceptionType.Value}", new List<string>(1) { string.IsNullOrWhiteSpace(apiException.Message) ? apiException.ApiExceptionType.Value : apiException.Message }, (int)apiException.StatusCode);
                     break;
                 case UnauthorizedAccessException ex:
                     _logger.LogError(exception, "Unauthorized");

@@ -10,6 +10,6 @@ public static class ExceptionMiddlewareExtensions
     /// </summary>
     public static void ConfigureCustomExceptionMiddleware(this IApplicationBuilder app)
     {
-        app.UseMiddleware<ExceptionHandlingMiddleware>();
+        app.UseMiddleware<Middlewares.ExceptionHandlingMiddleware>();
     }
 }

@@ -19,4 +19,5 @@ public class EmailMessage
     public List<Address> BccAddresses { get; set; } = new List<Address>();
     public List<Attachment> Attachments { get; set; } = new List<Attachment>();
     public MessageImportance Importance { get; set; } = MessageImportance.Normal;
+    public MessagePriority Priority { get; set; } = MessagePriority.Normal;
 }

@@ -42,9 +42,9 @@ public class MailManager : IMailService
         };
 
         var message = new MimeMessage();
-        message.To.AddRange(emailMessage.ToAddresses.Select(addr => new MailboxAddress(addr.Name, addr.Address)));
-        message.Cc.AddRange(emailMessage.CcAddresses.Select(addr => new MailboxAddress(addr.Name, addr.Address)));
-        message.Bcc.AddRange(emailMessage.BccAddresses.Select(addr => new MailboxAddress(addr.Name, addr.Address)));
+        message.To.AddRange(emailMessage.ToAddresses.Select(addr => new MailboxAddress(addr.Name, addr.EmailAddress)));
+        message.Cc.AddRange(emailMessage.CcAddresses.Select(addr => new MailboxAddress(addr.Name, addr.EmailAddress)));
+        message.Bcc.AddRange(emailMessage.BccAddresses.Select(addr => new MailboxAddress(addr.Name, addr.EmailAddress)));
         message.Importance = emailMessage.Importance;
         message.Priority = emailMessage.Priority;
         message.From.AddRange(fromAddressList);
@@ -61,10 +61,10 @@ public class MailManager : IMailService
         {
             var mimePart = new MimePart(attachment.ContentType)
             {
-                Content = new MimeContent(new MemoryStream(attachment.Content)),
+                Content = new MimeContent(attachment.Data),
                 ContentDisposition = new ContentDisposition("attachment"),
                 ContentTransferEncoding = ContentEncoding.Base64,
-                FileName = attachment.FileName
+                FileName = attachment.Filename
             };
             return mimePart;
         }).Select(mimePart =>

@@ -54,7 +54,7 @@ public class SecuredOperationAttribute : MethodInterceptionAttribute
                 ? httpContextAccess.HttpContext.RequestServices.GetRequiredService<IClaimService>()
                 : ServiceTool.ServiceProvider.GetRequiredService<IClaimService>();
         }
-        catch (Exception)
+        catch (System.Exception)
         {
             // Any failure resolving from the request falls back to the root provider.
             claimHelpers = ServiceTool.ServiceProvider.GetRequiredService<IClaimService>();

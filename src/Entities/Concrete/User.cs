@@ -1,0 +1,5 @@
+namespace Lorvevia.Core.Entities.Concrete;
+
+public class User : BaseEntity
+{
+}

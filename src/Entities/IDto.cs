@@ -1,0 +1,8 @@
+namespace Lorvevia.Core.Entities;
+
+/// <summary>
+/// Marks data transfer objects.
+/// </summary>
+public interface IDto
+{
+}
