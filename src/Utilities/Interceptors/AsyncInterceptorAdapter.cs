@@ -36,7 +36,7 @@ public class AsyncInterceptorAdapter : IInterceptor
                                      && m.GetParameters().Length == 1);
             if (method != null)
             {
-                method.MakeGenericMethod(resultType).Invoke(_asyncInterceptor, [invocation]);
+                method.MakeGenericMethod(resultType).Invoke(_asyncInterceptor, BindingFlags.DoNotWrapExceptions, null, [invocation], null);
             }
             else
             {
