@@ -29,7 +29,7 @@ public class LiquidRenderer : ITemplateRenderer
         if (!Parser.TryParse(template, out var fluidTemplate, out var error))
             throw new ArgumentException(error, nameof(template));
 
-        var context = new TemplateContext(model, TemplateOptions);
+        var context = new TemplateContext(model!, TemplateOptions);
         return await fluidTemplate.RenderAsync(context, isHtml ? System.Text.Encodings.Web.HtmlEncoder.Default : Fluid.NullEncoder.Default).ConfigureAwait(false);
     }
 }
