@@ -37,22 +37,20 @@ public abstract class MethodInterceptionAttribute : MethodInterceptionBaseAttrib
 
     public override void InterceptAsynchronous(IInvocation invocation)
     {
-        OnBefore(invocation);
-        try
-        {
-            invocation.Proceed();
-        }
-        catch (Exception e)
-        {
-            OnException(invocation, e);
-            OnAfter(invocation);
-            throw;
-        }
-
+        Start(invocation);
         invocation.ReturnValue = CompleteAsync(invocation, (Task)invocation.ReturnValue);
     }
 
     public override void InterceptAsynchronous<TResult>(IInvocation invocation)
+    {
+        Start(invocation);
+        invocation.ReturnValue = CompleteAsync(invocation, (Task<TResult>)invocation.ReturnValue);
+    }
+
+    /// <summary>
+    /// Runs OnBefore and starts the call; a call that throws before returning its task ends here.
+    /// </summary>
+    private void Start(IInvocation invocation)
     {
         OnBefore(invocation);
         try
@@ -65,8 +63,6 @@ public abstract class MethodInterceptionAttribute : MethodInterceptionBaseAttrib
             OnAfter(invocation);
             throw;
         }
-
-        invocation.ReturnValue = CompleteAsync(invocation, (Task<TResult>)invocation.ReturnValue);
     }
 
     private async Task CompleteAsync(IInvocation invocation, Task task)
