@@ -105,7 +105,7 @@ public class DomainEventAndTranslationTests
     {
         using (var seed = new TestDbContext())
         {
-            seed.Sectors.Add(new Sector { Name = "Finance", CreateDate = DateTime.UtcNow });
+            seed.Sectors.AddRange(new Sector { Name = "Finance", CreateDate = DateTime.UtcNow }, new Sector { Name = "Health", CreateDate = DateTime.UtcNow });
             seed.SaveChanges();
         }
 
@@ -114,12 +114,12 @@ public class DomainEventAndTranslationTests
         try
         {
             using var context = new TestDbContext(new TranslationInterceptor(new SuffixTranslationService()));
-            var translated = await new EfEntityRepositoryBase<Sector, TestDbContext>(context).EnableNoTracking().GetAsync(s => s.Name == "Finance");
-            Assert.Equal("Finance (tr-TR)", translated.TranslatedName);
-            Assert.Equal("Finance", translated.Name);
+            var translated = await new EfEntityRepositoryBase<Sector, TestDbContext>(context).EnableNoTracking().GetListAsync(sorts: [new OrderDescriptor { Property = "Name" }]);
+            Assert.Equal(new[] { ("Finance", "Finance (tr-TR)"), ("Health", "Health (tr-TR)") }, translated.Select(s => (s.Name, s.TranslatedName)));
 
-            var plain = new EfEntityRepositoryBase<Sector, TestDbContext>(context).DisableTranslation().EnableNoTracking().Get(s => s.Name == "Finance");
-            Assert.Null(plain.TranslatedName);
+            await new EfEntityRepositoryBase<Sector, TestDbContext>(context).GetAsync(s => s.Name == "none");
+            var plain = new EfEntityRepositoryBase<Sector, TestDbContext>(context).DisableTranslation().EnableNoTracking().GetList();
+            Assert.All(plain, s => Assert.Null(s.TranslatedName));
         }
         finally
         {

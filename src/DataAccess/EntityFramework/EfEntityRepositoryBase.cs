@@ -57,10 +57,7 @@ public class EfEntityRepositoryBase<TEntity, TContext> : IEntityRepository<TEnti
         {
             query = query.IncludeMultiple(includeEntities).AsSplitQuery();
         }
-        if (IsTranslateEnabled && typeof(ITranslatable).IsAssignableFrom(typeof(TEntity)))
-        {
-            query = query.IncludeTranslates(true);
-        }
+        query = query.IncludeTranslates(IsTranslateEnabled);
         if (IsNoTrackingEnabled)
         {
             query = query.AsNoTracking();
@@ -94,10 +91,7 @@ public class EfEntityRepositoryBase<TEntity, TContext> : IEntityRepository<TEnti
         {
             query = query.ApplyDynamicOrders(sorts);
         }
-        if (IsTranslateEnabled && typeof(ITranslatable).IsAssignableFrom(typeof(TEntity)))
-        {
-            query = query.IncludeTranslates(true);
-        }
+        query = query.IncludeTranslates(IsTranslateEnabled);
         if (IsNoTrackingEnabled)
         {
             query = query.AsNoTracking();
@@ -127,10 +121,7 @@ public class EfEntityRepositoryBase<TEntity, TContext> : IEntityRepository<TEnti
         {
             query = query.ApplyDynamicOrders(sorts);
         }
-        if (IsTranslateEnabled && typeof(ITranslatable).IsAssignableFrom(typeof(TEntity)))
-        {
-            query = query.IncludeTranslates(true);
-        }
+        query = query.IncludeTranslates(IsTranslateEnabled);
         if (IsNoTrackingEnabled)
         {
             query = query.AsNoTracking();
@@ -189,10 +180,7 @@ public class EfEntityRepositoryBase<TEntity, TContext> : IEntityRepository<TEnti
                 query = query.OrderBy(key.Name ?? "");
             }
         }
-        if (IsTranslateEnabled && typeof(ITranslatable).IsAssignableFrom(typeof(TEntity)))
-        {
-            query = query.IncludeTranslates(true);
-        }
+        query = query.IncludeTranslates(IsTranslateEnabled);
         return await query.ToPaginatedListAsync(page, size).ConfigureAwait(false);
     }
     public async Task<PagingResult<TResult>> GetListForPagingWithProjectionAsync<TResult>(int page, int size, Expression<Func<TEntity, TResult>> selector, Expression<Func<TEntity, bool>>? expression = null, string? linqFilterString = null, string? linqSortString = null, List<FilterDescriptor>? filters = null, List<OrderDescriptor>? sorts = null, params Expression<Func<TEntity, object>>[] includeEntities)
@@ -234,10 +222,7 @@ public class EfEntityRepositoryBase<TEntity, TContext> : IEntityRepository<TEnti
                 query = query.OrderBy(key.Name ?? "");
             }
         }
-        if (IsTranslateEnabled && typeof(ITranslatable).IsAssignableFrom(typeof(TEntity)))
-        {
-            query = query.IncludeTranslates(true);
-        }
+        query = query.IncludeTranslates(IsTranslateEnabled);
         return await query.ToPaginatedListAsync(selector, page, size).ConfigureAwait(false);
     }
     public async Task<PagingResult<TResult>> GetListForPagingWithProjectionAsync<TResult>(PaginationRequest paginationRequest, Expression<Func<TEntity, TResult>> selector, Expression<Func<TEntity, bool>>? expression = null, params Expression<Func<TEntity, object>>[] includeEntities)
@@ -314,10 +299,7 @@ public class EfEntityRepositoryBase<TEntity, TContext> : IEntityRepository<TEnti
         {
             query = query.IncludeMultiple(includeEntities).AsSplitQuery();
         }
-        if (IsTranslateEnabled && typeof(ITranslatable).IsAssignableFrom(typeof(TEntity)))
-        {
-            query = query.IncludeTranslates(true);
-        }
+        query = query.IncludeTranslates(IsTranslateEnabled);
         if (IsNoTrackingEnabled)
         {
             query = query.AsNoTracking();
@@ -347,10 +329,7 @@ public class EfEntityRepositoryBase<TEntity, TContext> : IEntityRepository<TEnti
         {
             query = query.ApplyDynamicOrders(sorts);
         }
-        if (IsTranslateEnabled && typeof(ITranslatable).IsAssignableFrom(typeof(TEntity)))
-        {
-            query = query.IncludeTranslates(true);
-        }
+        query = query.IncludeTranslates(IsTranslateEnabled);
         if (IsNoTrackingEnabled)
         {
             query = query.AsNoTracking();
@@ -380,10 +359,7 @@ public class EfEntityRepositoryBase<TEntity, TContext> : IEntityRepository<TEnti
         {
             query = query.ApplyDynamicOrders(sorts);
         }
-        if (IsTranslateEnabled && typeof(ITranslatable).IsAssignableFrom(typeof(TEntity)))
-        {
-            query = query.IncludeTranslates(true);
-        }
+        query = query.IncludeTranslates(IsTranslateEnabled);
         if (IsNoTrackingEnabled)
         {
             query = query.AsNoTracking();

@@ -197,7 +197,6 @@ public class TranslationInterceptor : IMaterializationInterceptor, ISingletonSer
     {
         if (!TranslationContext.TranslateEnabled || entity is not ITranslatable) return entity;
 
-        TranslationContext.TranslateEnabled = false;
         // The culture name, such as "en-US", is read once and used for every property of this
         // entity.
         var culture = CultureInfo.CurrentCulture.Name;
