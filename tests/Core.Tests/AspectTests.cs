@@ -34,7 +34,7 @@ public class AuditedContext : IAuditDisableable
 
 public interface IGroupCommands
 {
-    int Add(Group group);
+    int Add(Group group, string note);
     Task<long> AddAsync(Group group);
     void AddThenFail(Group group);
     Task AddThenFailAsync(Group group);
@@ -48,7 +48,7 @@ public class GroupCommands : IGroupCommands
     public int Calls { get; private set; }
 
     [ValidationAspect(typeof(GroupValidator))]
-    public int Add(Group group) => ++Calls;
+    public int Add(Group group, string note) => ++Calls;
 
     [ValidationAspect(typeof(GroupValidator))]
     [TransactionScopeAspectAsync]
@@ -160,10 +160,10 @@ public class AspectTests
         var target = new GroupCommands();
         var commands = TestServices.Proxy<IGroupCommands>(target);
 
-        Assert.Throws<ValidationException>(() => commands.Add(NewGroup("")));
+        Assert.Throws<ValidationException>(() => commands.Add(NewGroup(""), "note"));
         await Assert.ThrowsAsync<ValidationException>(() => commands.AddAsync(NewGroup(null)));
         Assert.Equal(0, target.Calls);
-        Assert.Equal(1, commands.Add(NewGroup("valid")));
+        Assert.Equal(1, commands.Add(NewGroup("valid"), note: null));
         Assert.True(await commands.AddAsync(NewGroup("saved")) > 0);
         Assert.Equal(1, CountGroups());
     }

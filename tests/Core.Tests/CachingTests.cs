@@ -40,6 +40,13 @@ public class CachingTests
 
         Assert.False(await sets.ContainsAsync("short", 1));
         Assert.True(await sets.ContainsAsync("long", 1));
+
+        // An add past 90% of the TTL, where FusionCache refreshes an entry eagerly, keeps the set.
+        await sets.TryAddAsync("late", 1, TimeSpan.FromSeconds(2));
+        await Task.Delay(1900);
+        await sets.TryAddAsync("late", 2, TimeSpan.FromSeconds(2));
+        await Task.Delay(100);
+        Assert.Equal(new[] { 1, 2 }, (await sets.GetAllAsync("late")).Order());
     }
 
     [Fact]

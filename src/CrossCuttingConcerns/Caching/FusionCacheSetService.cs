@@ -26,8 +26,9 @@ public class FusionCacheSetService<T> : IFusionCacheSetService<T>
         // lifetime.
         var actualTtl = ttl ?? _defaultTtl;
 
-        // Get or create the set within the cache
-        var set = await _cache.GetOrSetAsync(cacheKey, _ => Task.FromResult(new HashSet<T>()), actualTtl, token: token).ConfigureAwait(false);
+        // Read the set from the cache, or start a new one
+        var maybeSet = await _cache.TryGetAsync<HashSet<T>>(cacheKey, token: token).ConfigureAwait(false);
+        var set = maybeSet.HasValue ? maybeSet.Value : new HashSet<T>();
 
         // A duplicate item returns false without writing to the cache.
         if (!set.Add(item))

@@ -41,7 +41,7 @@ public class ValidationAspectAttribute : MethodInterceptionAttribute
 
         // Matches exact runtime types only, so subclasses and null arguments are not validated.
         var entities = invocation.Arguments
-                                  .Where(t => t.GetType() == entityType);
+                                  .Where(t => t?.GetType() == entityType);
 
         foreach (var entity in entities)
             ValidationTool.Validate(validator, entity);
