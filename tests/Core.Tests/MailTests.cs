@@ -92,18 +92,26 @@ public class MailTests
         var model = JsonDocument.Parse("""{"Name":"Ada","Items":[1,2],"Manager":null}""").RootElement;
         Directory.CreateDirectory(Path.Combine(Directory.GetCurrentDirectory(), "EmailTemplates"));
         await File.WriteAllTextAsync(Path.Combine(Directory.GetCurrentDirectory(), "EmailTemplates", "welcome.cshtml"), "<p>Welcome @Model.Name</p>");
+        await File.WriteAllTextAsync(Path.Combine(Directory.GetCurrentDirectory(), "EmailTemplates", "welcome.md"), "Welcome *@Model.Name*");
+        await File.WriteAllTextAsync(Path.Combine(Directory.GetCurrentDirectory(), "EmailTemplates", "welcome.liquid"), "<p>Welcome {{ Name }}</p>");
+        await File.WriteAllTextAsync(Path.Combine(Directory.GetCurrentDirectory(), "EmailTemplates", "welcome.tr-TR.liquid"), "<p>Hoş geldin {{ Name }}</p>");
 
         var plain = Message(EmailTemplateFormat.Plain, "Plain & simple");
         var html = Message(EmailTemplateFormat.Html, "<b>bold</b>");
         var razor = Message(EmailTemplateFormat.Razor, "<p>Hello @Model.Name, @Model.Items.Count items, sign in at @Model.UiUrl</p>", model);
         razor.Importance = MessageImportance.High;
+        razor.Attachments.Add(new Attachment { Filename = "notes.txt", ContentType = "text/plain", Data = new MemoryStream(Encoding.UTF8.GetBytes("notes")) });
         var razorFile = Message(EmailTemplateFormat.RazorFile, null, model);
         razorFile.TemplateFile = "welcome.cshtml";
         var markdown = Message(EmailTemplateFormat.Markdown, "# Hello @Model.Name\n\nSee @Model.ApiUrl", model);
+        var markdownFile = Message(EmailTemplateFormat.MarkdownFile, null, model);
+        markdownFile.TemplateFile = "welcome.md";
         var liquid = Message(EmailTemplateFormat.Liquid, "<p>Hi {{ Name }}, open {{ UiUrl }}</p>", model);
-        liquid.Attachments.Add(new Attachment { Filename = "notes.txt", ContentType = "text/plain", Data = new MemoryStream(Encoding.UTF8.GetBytes("notes")) });
+        liquid.ToAddresses = [new Address("bob@example.com", "Bob")];
+        var liquidFile = Message(EmailTemplateFormat.LiquidFile, null, model);
+        liquidFile.TemplateFile = "welcome.liquid";
 
-        foreach (var message in new[] { plain, html, razor, razorFile, markdown, liquid })
+        foreach (var message in new[] { plain, html, razor, razorFile, markdown, markdownFile, liquid, liquidFile })
             await emails.SendAsync(message);
 
         Assert.Equal("Plain & simple", (await Received(plain.Subject)).TextBody.Trim());
@@ -111,10 +119,16 @@ public class MailTests
         var razorMail = await Received(razor.Subject);
         Assert.Equal("<p>Hello Ada, 2 items, sign in at https://ui.example.com</p>", razorMail.HtmlBody.Trim());
         Assert.Equal(MessageImportance.High, razorMail.Importance);
+        Assert.Equal("notes.txt", ((MimePart)Assert.Single(razorMail.Attachments)).FileName);
         Assert.Equal("<p>Welcome Ada</p>", (await Received(razorFile.Subject)).HtmlBody.Trim());
         Assert.Equal("<h1>Hello Ada</h1>\n<p>See https://api.example.com</p>", (await Received(markdown.Subject)).HtmlBody.Trim());
+        Assert.Equal("<p>Welcome <em>Ada</em></p>", (await Received(markdownFile.Subject)).HtmlBody.Trim());
         var liquidMail = await Received(liquid.Subject);
         Assert.Equal("<p>Hi Ada, open https://ui.example.com</p>", liquidMail.HtmlBody.Trim());
-        Assert.Equal("notes.txt", ((MimePart)Assert.Single(liquidMail.Attachments)).FileName);
+        // Each send starts a new message: the earlier sends' recipients, importance and attachment stay with them.
+        Assert.Equal("bob@example.com", liquidMail.To.Mailboxes.Single().Address);
+        Assert.Equal(MessageImportance.Normal, liquidMail.Importance);
+        Assert.Empty(liquidMail.Attachments);
+        Assert.Equal("<p>Hoş geldin Ada</p>", (await Received(liquidFile.Subject)).HtmlBody.Trim());
     }
 }

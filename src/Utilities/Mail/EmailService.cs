@@ -15,12 +15,12 @@ namespace Lorvevia.Core.Utilities.Mail;
 
 public class EmailService : IEmailService, ITransientService
 {
-    private readonly IFluentEmail _fluentEmail;
+    private readonly IFluentEmailFactory _fluentEmailFactory;
     private readonly IOptions<AppSettings> _appSettings;
 
-    public EmailService(IFluentEmail fluentEmail, IOptions<AppSettings> appSettings)
+    public EmailService(IFluentEmailFactory fluentEmailFactory, IOptions<AppSettings> appSettings)
     {
-        _fluentEmail = fluentEmail;
+        _fluentEmailFactory = fluentEmailFactory;
         _appSettings = appSettings;
     }
 
@@ -28,7 +28,7 @@ public class EmailService : IEmailService, ITransientService
     {
         var appSettings = _appSettings.Value;
 
-        var email = _fluentEmail.To(emailMessage.ToAddresses)
+        var email = _fluentEmailFactory.Create().To(emailMessage.ToAddresses)
             .CC(emailMessage.CcAddresses)
             .BCC(emailMessage.BccAddresses)
             .Subject(emailMessage.Subject);
@@ -90,9 +90,17 @@ public class EmailService : IEmailService, ITransientService
                 email.UsingTemplateEngine(new MarkdownRenderer());
                 email.UsingTemplate(emailMessage.Content, model);
                 break;
+            case EmailTemplateFormat.MarkdownFile:
+                email.UsingTemplateEngine(new MarkdownRenderer());
+                email.UsingCultureTemplateFromFile(Path.Combine(Directory.GetCurrentDirectory(), "EmailTemplates", emailMessage.TemplateFile), model, new CultureInfo("tr-TR", false));
+                break;
             case EmailTemplateFormat.Liquid:
                 email.UsingTemplateEngine(new LiquidRenderer(Options.Create(new LiquidRendererOptions())));
                 email.UsingTemplate(emailMessage.Content, model);
+                break;
+            case EmailTemplateFormat.LiquidFile:
+                email.UsingTemplateEngine(new LiquidRenderer(Options.Create(new LiquidRendererOptions())));
+                email.UsingCultureTemplateFromFile(Path.Combine(Directory.GetCurrentDirectory(), "EmailTemplates", emailMessage.TemplateFile), model, new CultureInfo("tr-TR", false));
                 break;
             default:
                 // An undefined format throws before anything is sent.
