@@ -326,9 +326,9 @@ public static class LinqExtensions
 
         var propertyAccess = Expression.Property(parameter, propertyInfo);
         var constant = CreateConstantExpression(filterDescriptor.Value, propertyInfo.PropertyType);
-        // A null value drops the filter, which includes the isnull and isempty operators that do
-        // not need one.
-        if (constant == null)
+        // A null value drops the filter, except for the isnull, isnotnull, isempty and isnotempty
+        // operators that do not need one.
+        if (constant == null && filterDescriptor.Operator.ToLower() is not ("isnull" or "isnotnull" or "isempty" or "isnotempty"))
         {
             return null;
         }
@@ -346,8 +346,8 @@ public static class LinqExtensions
             "greaterthanorequal" => Expression.GreaterThanOrEqual(propertyAccess, constant),
             "lessthan" => Expression.LessThan(propertyAccess, constant),
             "lessthanorequal" => Expression.LessThanOrEqual(propertyAccess, constant),
-            "isnull" => Expression.Equal(propertyAccess, Expression.Constant(null)),
-            "isnotnull" => Expression.NotEqual(propertyAccess, Expression.Constant(null)),
+            "isnull" => Expression.Equal(propertyAccess, Expression.Constant(null, propertyInfo.PropertyType)),
+            "isnotnull" => Expression.NotEqual(propertyAccess, Expression.Constant(null, propertyInfo.PropertyType)),
             "isempty" => Expression.Equal(propertyAccess, Expression.Constant(string.Empty)),
             "isnotempty" => Expression.NotEqual(propertyAccess, Expression.Constant(string.Empty)),
             _ => throw new NotSupportedException($"Operator {filterDescriptor.Operator} is not supported.")

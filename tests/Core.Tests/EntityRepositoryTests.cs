@@ -58,7 +58,7 @@ public class EntityRepositoryTests
     [Fact]
     public async Task Filter_descriptors_from_json_combine_a_nested_or_group_and_sort_by_descriptors()
     {
-        SeedGroups(("alpha", "one"), ("gamma", "x"), ("delta", "x"), ("epsilon", "x"));
+        SeedGroups(("alpha", "one"), ("beta", null), ("gamma", "x"), ("delta", "x"), ("epsilon", "x"));
         var filters = JsonSerializer.Deserialize<List<FilterDescriptor>>("""
             [
               { "propertyName": "description", "operator": "Equals", "value": "x" },
@@ -77,6 +77,13 @@ public class EntityRepositoryTests
         var groups = await Repository(context).GetListAsync(filters: filters, sorts: sorts);
 
         Assert.Equal(new[] { "delta", "gamma" }, groups.Select(g => g.Name));
+
+        // isnull and isnotnull need no value, on a string and on a nullable value type alike.
+        context.Groups.Where(g => g.Name == "alpha").ExecuteUpdate(s => s.SetProperty(g => g.UpdateDate, DateTime.UtcNow));
+        var valueless = JsonSerializer.Deserialize<List<FilterDescriptor>>("""
+            [ { "propertyName": "description", "operator": "isnull" }, { "logicalOperator": "OR", "propertyName": "updateDate", "operator": "isnotnull" } ]
+            """, new JsonSerializerOptions(JsonSerializerDefaults.Web));
+        Assert.Equal(new[] { "alpha", "beta" }, (await Repository(context).GetListAsync(filters: valueless, sorts: sorts[1..])).Select(g => g.Name));
     }
 
     [Fact]
