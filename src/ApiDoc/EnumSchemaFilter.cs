@@ -12,10 +12,6 @@ namespace Lorvevia.Core.ApiDoc
         {
             if (context.Type.IsEnum)
             {
-                // Copy the numeric values before clearing, so they can still be read by index
-                // while names replace them.
-                var list = schema.Enum.ToArray();
-                var i = 0;
                 schema.Enum.Clear();
 
                 foreach (var item in Enum.GetNames(context.Type).ToList())
@@ -23,8 +19,7 @@ namespace Lorvevia.Core.ApiDoc
                     schema.Enum.Add(new OpenApiString(item));
                     // Overwritten on each pass, so it ends as the last member's value; for A=1,
                     // B=5 the title is "5".
-                    schema.Title = ((OpenApiPrimitive<int>)list[i]).Value.ToString();
-                    i++;
+                    schema.Title = Enum.Format(context.Type, Enum.Parse(context.Type, item), "D");
                 }
 
 

@@ -12,6 +12,9 @@ namespace Lorvevia.Core.Extensions
         public override void OnActionExecuting(ActionExecutingContext context)
         {
             IPAddress? remoteIp = context.HttpContext.Connection.RemoteIpAddress;
+            // A dual-mode listener reports an IPv4 client as ::ffff:a.b.c.d; it is compared in its IPv4 form.
+            if (remoteIp is { IsIPv4MappedToIPv6: true })
+                remoteIp = remoteIp.MapToIPv4();
 
             // Whitelist entries are parsed per request; an entry that is not an IP throws
             // FormatException.

@@ -19,6 +19,8 @@ using Xunit;
 
 namespace Lorvevia.Core.Tests;
 
+public enum Wide : long { Small = 1, Huge = 5000000000 }
+
 [ApiController]
 [Route("reports")]
 public class ReportsController : ControllerBase
@@ -124,6 +126,7 @@ public class WebTests
 
         Assert.Equal("report", await (await From("10.1.2.3")).Content.ReadAsStringAsync());
         Assert.Equal(HttpStatusCode.OK, (await From("::1")).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await From("::ffff:10.1.2.3")).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await From("10.1.2.4")).StatusCode);
     }
 
@@ -137,5 +140,11 @@ public class WebTests
 
         var schema = repository.Schemas[nameof(OrderDirection)];
         Assert.Equal(new[] { "Ascending", "Descending" }, schema.Enum.Select(e => ((OpenApiString)e).Value));
+
+        // The title is the last member's number, whatever the enum's underlying type.
+        app.Services.GetRequiredService<ISchemaGenerator>().GenerateSchema(typeof(Wide), repository);
+        schema = repository.Schemas[nameof(Wide)];
+        Assert.Equal(new[] { "Small", "Huge" }, schema.Enum.Select(e => ((OpenApiString)e).Value));
+        Assert.Equal("5000000000", schema.Title);
     }
 }
