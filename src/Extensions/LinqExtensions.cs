@@ -16,6 +16,8 @@ namespace Lorvevia.Core.Extensions;
 /// </summary>
 public static class LinqExtensions
 {
+    private static readonly JsonSerializerOptions EnumNameOptions = new() { Converters = { new System.Text.Json.Serialization.JsonStringEnumConverter() } };
+
     /// <summary>
     /// A null includes array leaves the query unchanged.
     /// </summary>
@@ -32,11 +34,15 @@ public static class LinqExtensions
             if (include.Body is MethodCallExpression methodCall && methodCall.Method.Name == "Select")
             {
                 // Handles includes written as x => x.Collection.Select(c => c.Member) by turning
-                // them into a dotted string path, e.g. OrderDetails.ProductId.
+                // them into a dotted string path, e.g. OrderDetails.Product.
                 var sourceMember = methodCall.Arguments[0] as MemberExpression;
                 var selectedProperty = (methodCall.Arguments[1] as LambdaExpression)?.Body as MemberExpression;
 
-                var includePath = $"{sourceMember?.Member.Name}.{selectedProperty?.Member.Name}"; // Örnek: OrderDetails.ProductId
+                // A selected scalar, e.g. OrderDetails.Select(d => d.ProductId), is no navigation, so
+                // only the collection is included.
+                var includePath = selectedProperty != null && (selectedProperty.Type.IsValueType || selectedProperty.Type == typeof(string) || selectedProperty.Type == typeof(byte[]))
+                    ? sourceMember?.Member.Name
+                    : $"{sourceMember?.Member.Name}.{selectedProperty?.Member.Name}"; // Örnek: OrderDetails.Product
                 return current.Include(includePath);
             }
             else
@@ -67,10 +73,10 @@ public static class LinqExtensions
             if (pageSize == 0)
                 pageSize = totalCount;
 
-            // Page numbers are 1-based: page 3 of size 20 skips 40 rows. Page 0 gives a negative
-            // skip.
+            // Page numbers are 1-based: page 3 of size 20 skips 40 rows. Page 0 skips none, as the
+            // in-memory fallback does.
             var items = await source
-                .Skip((pageNumber - 1) * pageSize)
+                .Skip(Math.Max(0, (pageNumber - 1) * pageSize))
                 .Take(pageSize)
                 .ToListAsync(cancellationToken).ConfigureAwait(false);
 
@@ -143,7 +149,7 @@ public static class LinqExtensions
             // Paging precedes the projection, so ordering must already be applied to source for
             // stable pages.
             var projectedQuery = source
-                .Skip((pageNumber - 1) * pageSize)
+                .Skip(Math.Max(0, (pageNumber - 1) * pageSize))
                 .Take(pageSize)
                 .Select(selector);
 
@@ -328,14 +334,14 @@ public static class LinqExtensions
         var constant = CreateConstantExpression(filterDescriptor.Value, propertyInfo.PropertyType);
         // A null value drops the filter, except for the isnull, isnotnull, isempty and isnotempty
         // operators that do not need one.
-        if (constant == null && filterDescriptor.Operator.ToLower() is not ("isnull" or "isnotnull" or "isempty" or "isnotempty"))
+        if (constant == null && filterDescriptor.Operator.ToLowerInvariant() is not ("isnull" or "isnotnull" or "isempty" or "isnotempty"))
         {
             return null;
         }
 
         // Operator names are case-insensitive; contains, startswith and endswith resolve the
         // instance method on the property's type.
-        return filterDescriptor.Operator.ToLower() switch
+        return filterDescriptor.Operator.ToLowerInvariant() switch
         {
             "equals" => Expression.Equal(propertyAccess, constant),
             "notequals" => Expression.NotEqual(propertyAccess, constant),
@@ -404,9 +410,9 @@ public static class LinqExtensions
                 return Expression.Constant(((JsonElement)value).GetDateTime());
             }
 
-            // Types not listed, such as nullable or enum properties, get the raw value, which may
-            // not match the property type.
-            return Expression.Constant(value);
+            // Types not listed, such as nullable or enum properties, read a JsonElement as the
+            // property type; an enum takes a member name or its number.
+            return Expression.Constant(value is JsonElement element ? element.Deserialize(targetType, EnumNameOptions) : value, targetType);
         }
         catch (Exception ex)
         {

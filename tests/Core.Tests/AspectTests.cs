@@ -41,6 +41,8 @@ public interface IGroupCommands
     bool ReadAuditFlag(IAuditDisableable context);
     Task<bool> ReadAuditFlagLaterAsync(IAuditDisableable context);
     Task FailLaterAsync();
+    Task FailBeforeTheTaskAsync();
+    Task<long> FailBeforeTheResultAsync();
 }
 
 public class GroupCommands : IGroupCommands
@@ -75,6 +77,12 @@ public class GroupCommands : IGroupCommands
         await AddAsync(group);
         throw new InvalidOperationException("after the write");
     }
+
+    [TransactionScopeAspectAsync]
+    public Task FailBeforeTheTaskAsync() => throw new ArgumentException("before the task");
+
+    [TransactionScopeAspectAsync]
+    public Task<long> FailBeforeTheResultAsync() => throw new ArgumentException("before the task");
 
     [AuditDisableAspect]
     public bool ReadAuditFlag(IAuditDisableable context) => context.IsAuditDisabled;
@@ -210,6 +218,12 @@ public class AspectTests
         await Assert.ThrowsAsync<InvalidOperationException>(() => commands.AddThenFailAsync(NewGroup("async")));
         Assert.Throws<InvalidOperationException>(() => commands.AddThenFail(NewGroup("sync")));
         Assert.Equal(0, CountGroups());
+
+        // A call that throws before it returns its task leaves no ambient transaction behind.
+        Assert.IsType<ArgumentException>(Record.Exception(() => { commands.FailBeforeTheTaskAsync(); }));
+        Assert.Null(System.Transactions.Transaction.Current);
+        Assert.IsType<ArgumentException>(Record.Exception(() => { commands.FailBeforeTheResultAsync(); }));
+        Assert.Null(System.Transactions.Transaction.Current);
 
         using var context = new TestDbContext();
         TestServices.Build(configure: services => services.AddSingleton<DbContext>(context));

@@ -7,6 +7,7 @@ using Lorvevia.Core.Services;
 using Lorvevia.Core.Utilities.Interceptors;
 using MediatR;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
 namespace Lorvevia.Core.Tests;
@@ -71,7 +72,7 @@ public class DomainEventAndTranslationTests
 
     private static DispatchDomainEventsInterceptor Interceptor() =>
         new(new ServiceCollection().AddMediatR(c => c.RegisterServicesFromAssemblyContaining<GroupEventHandlers>())
-            .BuildServiceProvider().GetRequiredService<IMediator>());
+            .BuildServiceProvider().GetRequiredService<IMediator>(), NullLogger<DispatchDomainEventsInterceptor>.Instance);
 
     [Fact]
     public async Task Before_save_events_run_before_the_rows_exist_and_after_save_events_after_with_the_changes()

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json;
 using Lorvevia.Core.DataAccess.EntityFramework;
 using Lorvevia.Core.Entities.Concrete;
@@ -78,12 +79,28 @@ public class EntityRepositoryTests
 
         Assert.Equal(new[] { "delta", "gamma" }, groups.Select(g => g.Name));
 
-        // isnull and isnotnull need no value, on a string and on a nullable value type alike.
+        // isnull and isnotnull need no value, on a string and on a nullable value type alike, and
+        // their names fold case the same under a Turkish culture.
         context.Groups.Where(g => g.Name == "alpha").ExecuteUpdate(s => s.SetProperty(g => g.UpdateDate, DateTime.UtcNow));
         var valueless = JsonSerializer.Deserialize<List<FilterDescriptor>>("""
-            [ { "propertyName": "description", "operator": "isnull" }, { "logicalOperator": "OR", "propertyName": "updateDate", "operator": "isnotnull" } ]
+            [ { "propertyName": "description", "operator": "IsNull" }, { "logicalOperator": "OR", "propertyName": "updateDate", "operator": "isnotnull" } ]
             """, new JsonSerializerOptions(JsonSerializerDefaults.Web));
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("tr-TR");
         Assert.Equal(new[] { "alpha", "beta" }, (await Repository(context).GetListAsync(filters: valueless, sorts: sorts[1..])).Select(g => g.Name));
+        CultureInfo.CurrentCulture = culture;
+
+        // A value for a nullable or enum property is read as that property's type.
+        var dated = JsonSerializer.Deserialize<List<FilterDescriptor>>("""
+            [ { "propertyName": "updateDate", "operator": "greaterthan", "value": "2000-01-01T00:00:00Z" } ]
+            """, new JsonSerializerOptions(JsonSerializerDefaults.Web));
+        Assert.Equal("alpha", Assert.Single(await Repository(context).GetListAsync(filters: dated)).Name);
+        context.Sectors.AddRange(new Sector { Name = "emission", CreateDate = DateTime.UtcNow }, new Sector { Name = "taxonomy", SectorType = SectorType.Taxonomy, CreateDate = DateTime.UtcNow });
+        context.SaveChanges();
+        var typed = JsonSerializer.Deserialize<List<FilterDescriptor>>("""
+            [ { "propertyName": "sectorType", "operator": "equals", "value": "Taxonomy" }, { "logicalOperator": "or", "propertyName": "sectorType", "operator": "equals", "value": 1 } ]
+            """, new JsonSerializerOptions(JsonSerializerDefaults.Web));
+        Assert.Equal("taxonomy", Assert.Single(await new EfEntityRepositoryBase<Sector, TestDbContext>(context).GetListAsync(filters: typed)).Name);
     }
 
     [Fact]
@@ -118,6 +135,10 @@ public class EntityRepositoryTests
 
         var beta = repository.Get(g => g.Name == "beta", g => g.Tenant);
         Assert.Equal(tenantId, beta.Tenant.Id);
+        context.Add(new GroupClaim { GroupId = beta.Id, ClaimId = 7 });
+        context.SaveChanges();
+        context.ChangeTracker.Clear();
+        Assert.Equal(7, Assert.Single(repository.Get(g => g.Name == "beta", g => g.GroupClaims.Select(c => c.ClaimId)).GroupClaims).ClaimId);
         Assert.Equal("gamma", (await repository.GetAsync(g => g.Description == "x" && g.Name != "alpha")).Name);
         Assert.Equal(new[] { "alpha", "gamma" }, repository.GetListWithProjection(g => g.Name, g => g.Description == "x", linqSortString: "Name").ToArray());
         Assert.Equal(new[] { "beta" }, (await repository.GetListWithProjectionAsync(g => g.Name, linqFilterString: "Description == \"y\"")).ToArray());

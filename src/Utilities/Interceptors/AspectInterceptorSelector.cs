@@ -10,9 +10,11 @@ public class AspectInterceptorSelector : IInterceptorSelector
     {
         var classAttributes = type.GetCustomAttributes<MethodInterceptionBaseAttribute>(true).ToList();
 
-        // The lookup is by name, so the first method with that name supplies the attributes for
-        // all its overloads.
-        var methodAttributes = type.GetMethods().FirstOrDefault(x => x.Name == method.Name)?.GetCustomAttributes<MethodInterceptionBaseAttribute>(true);
+        // The lookup is by name and parameter types, so each overload supplies its own attributes; a
+        // generic method, whose parameter types differ from the interface's, falls back to the first
+        // method with that name.
+        var methodAttributes = (type.GetMethod(method.Name, method.GetParameters().Select(p => p.ParameterType).ToArray())
+            ?? type.GetMethods().FirstOrDefault(x => x.Name == method.Name))?.GetCustomAttributes<MethodInterceptionBaseAttribute>(true);
         if (methodAttributes != null)
         {
             classAttributes.AddRange(methodAttributes);

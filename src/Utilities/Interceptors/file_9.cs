@@ -4,6 +4,7 @@ using System.Reflection;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Diagnostics;
+using Microsoft.Extensions.Logging;
 using Lorvevia.Core.DependencyResolvers;
 using Lorvevia.Core.Entities;
 using Lorvevia.Core.Entities.Events;
@@ -18,12 +19,14 @@ namespace Lorvevia.Core.Utilities.Interceptors;
 public class DispatchDomainEventsInterceptor : SaveChangesInterceptor, IScopedService
 {
     private MediatR.IMediator _mediator;
+    private readonly ILogger<DispatchDomainEventsInterceptor> _logger;
     private readonly ConcurrentQueue<AfterSaveEvent> _afterSaveEvents = new();
     private readonly ConcurrentDictionary<object, PropertyChangeSnapshot> _propertyChanges = new();
     
-    public DispatchDomainEventsInterceptor(MediatR.IMediator mediator)
+    public DispatchDomainEventsInterceptor(MediatR.IMediator mediator, ILogger<DispatchDomainEventsInterceptor> logger)
     {
         _mediator = mediator;
+        _logger = logger;
     }
 
     public override async ValueTask<InterceptionResult<int>> SavingChangesAsync(DbContextEventData eventData, InterceptionResult<int> result, CancellationToken cancellationToken = default)
@@ -62,9 +65,10 @@ public class DispatchDomainEventsInterceptor : SaveChangesInterceptor, IScopedSe
             {
                 await _mediator.Publish(domainEvent, cancellationToken).ConfigureAwait(false);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Exceptions in before-save handlers are ignored so they don't break the save operation.
+                // Exceptions in before-save handlers are logged, not thrown, so they don't break the save operation.
+                _logger.LogError(ex, "Before-save event {Event} failed", domainEvent.GetType().Name);
             }
         }
 
@@ -105,9 +109,10 @@ public class DispatchDomainEventsInterceptor : SaveChangesInterceptor, IScopedSe
 
                 await _mediator.Publish(afterSaveEvent, cancellationToken).ConfigureAwait(false);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Don't fail the operation
+                // Don't fail the operation; the failure is logged
+                _logger.LogError(ex, "After-save event {Event} failed", afterSaveEvent.GetType().Name);
             }
         }
 

@@ -71,10 +71,19 @@ public class TransactionScopeAspectAsyncAttribute : MethodInterceptionAttribute
             Timeout = TransactionManager.DefaultTimeout
         };
 
-        // The scope is left open here and disposed only when the returned task finishes.
+        // The scope is left open here and disposed when the returned task finishes, or at once when
+        // the call throws before returning its task.
         var scope = new TransactionScope(TransactionScopeOption.Required, transactionOptions, TransactionScopeAsyncFlowOption.Enabled);
 
-        invocation.Proceed();
+        try
+        {
+            invocation.Proceed();
+        }
+        catch
+        {
+            scope.Dispose();
+            throw;
+        }
 
         var task = (Task)invocation.ReturnValue;
         // The caller awaits the wrapper, so completion depends on the inner task's outcome.
@@ -91,7 +100,15 @@ public class TransactionScopeAspectAsyncAttribute : MethodInterceptionAttribute
 
         var scope = new TransactionScope(TransactionScopeOption.Required, transactionOptions, TransactionScopeAsyncFlowOption.Enabled);
 
-        invocation.Proceed();
+        try
+        {
+            invocation.Proceed();
+        }
+        catch
+        {
+            scope.Dispose();
+            throw;
+        }
 
         var task = (Task<TResult>)invocation.ReturnValue;
         invocation.ReturnValue = CompleteOnSuccessAsync(task, scope);

@@ -26,56 +26,69 @@ public class ConsumerService : IConsumerService
         // It allows to be created by the channel factory
         var connection = await _rabbitMqService.CreateChannel().ConfigureAwait(false);
 
-        /**
-         * Represents the environment where messages are routed. Whilst a connection handles communicating with the
-         * messaging server, a channel allows an application to create connections on the messaging server.
-         * Communication via the channel is aynscronous so communication is non-blocking and multiple requests can be sent
-         * without waiting for any responses. This being the case, the responses may need to be handled in a different order
-         * to that in which they were sent. This is handled through the channel model.
-         */
-        var model = await connection.CreateChannelAsync().ConfigureAwait(false);
+        IChannel? model = null;
+        try
+        {
+            /**
+             * Represents the environment where messages are routed. Whilst a connection handles communicating with the
+             * messaging server, a channel allows an application to create connections on the messaging server.
+             * Communication via the channel is aynscronous so communication is non-blocking and multiple requests can be sent
+             * without waiting for any responses. This being the case, the responses may need to be handled in a different order
+             * to that in which they were sent. This is handled through the channel model.
+             */
+            model = await connection.CreateChannelAsync().ConfigureAwait(false);
 
 
-        /**
-         * Declares a queue to send the message to, if it doesn't already exist.
-         *
-         * parameter: queue - The name of the queue
-         * parameter: durable - true if we are declaring a durable queue (the queue will survive a server restart)
-         * parameter: exclusive - true if we are declaring an exclusive queue (restricted to this connection)
-         * parameter: autoDelete - true if we are declaring an autodelete queue (server will delete it when no longer in use)
-         * parameter: arguments - other properties (construction arguments) for the queue
-         */
+            /**
+             * Declares a queue to send the message to, if it doesn't already exist.
+             *
+             * parameter: queue - The name of the queue
+             * parameter: durable - true if we are declaring a durable queue (the queue will survive a server restart)
+             * parameter: exclusive - true if we are declaring an exclusive queue (restricted to this connection)
+             * parameter: autoDelete - true if we are declaring an autodelete queue (server will delete it when no longer in use)
+             * parameter: arguments - other properties (construction arguments) for the queue
+             */
 
-        await model.QueueDeclareAsync(queue: queueName, durable: durable, exclusive: exclusive, autoDelete: autoDelete, arguments: arguments).ConfigureAwait(false);
-        /**
-         * Declares an exchange on messaging server and binds an exchange to a queue
-         *
-         * Exchanges provide greater flexibility in routing messages to produce m:n relationships between producers and consumers.
-         * Messages are published to an exchange, via a binding to a queue which lets the artchitecture know where to
-         * send the message. At the point of production, a routing key is attached to the exchange which is used to
-         * determine sequence. With the routing key, it ensures the correct sequence of consumption mantaining
-         * the strict ordering from the FIFO Queue.
-         */
-        await model.ExchangeDeclareAsync(exchange: exchange, type: exchangeType, durable: true, arguments: null).ConfigureAwait(false);
-        // The same arguments given to the queue declaration are passed to the binding.
-        await model.QueueBindAsync(queue: queueName, exchange: exchange, routingKey: routingKey, arguments).ConfigureAwait(false);
-        /**
-         * Sets the "basic.qos" method for a RabbitMQ channel to control prefetching and quality of service
-         * for message delivery, mainly influencing how messages are pre-fetched by the client application
-         * and how many unacknowledged messages the broker will send to a specific consumer
-         */
-        await model.BasicQosAsync(0, prefetchCount, false).ConfigureAwait(false);
+            await model.QueueDeclareAsync(queue: queueName, durable: durable, exclusive: exclusive, autoDelete: autoDelete, arguments: arguments).ConfigureAwait(false);
+            /**
+             * Declares an exchange on messaging server and binds an exchange to a queue
+             *
+             * Exchanges provide greater flexibility in routing messages to produce m:n relationships between producers and consumers.
+             * Messages are published to an exchange, via a binding to a queue which lets the artchitecture know where to
+             * send the message. At the point of production, a routing key is attached to the exchange which is used to
+             * determine sequence. With the routing key, it ensures the correct sequence of consumption mantaining
+             * the strict ordering from the FIFO Queue.
+             */
+            await model.ExchangeDeclareAsync(exchange: exchange, type: exchangeType, durable: true, arguments: null).ConfigureAwait(false);
+            // The same arguments given to the queue declaration are passed to the binding.
+            await model.QueueBindAsync(queue: queueName, exchange: exchange, routingKey: routingKey, arguments).ConfigureAwait(false);
+            /**
+             * Sets the "basic.qos" method for a RabbitMQ channel to control prefetching and quality of service
+             * for message delivery, mainly influencing how messages are pre-fetched by the client application
+             * and how many unacknowledged messages the broker will send to a specific consumer
+             */
+            await model.BasicQosAsync(0, prefetchCount, false).ConfigureAwait(false);
 
 
-        var consumer = new AsyncEventingBasicConsumer(model);
-        // The handler is attached before BasicConsumeAsync, so it exists before any delivery can
-        // arrive.
-        consumer.ReceivedAsync += consumeEvent;
+            var consumer = new AsyncEventingBasicConsumer(model);
+            // The handler is attached before BasicConsumeAsync, so it exists before any delivery can
+            // arrive.
+            consumer.ReceivedAsync += consumeEvent;
 
-        // autoAck is false, so each delivery stays unacknowledged until BasicAckAsync or
-        // BasicNackAsync is called. With the default prefetchCount of 0, basic.qos sets no limit
-        // on unacknowledged deliveries.
-        await model.BasicConsumeAsync(queueName, false, consumer).ConfigureAwait(false);
+            // autoAck is false, so each delivery stays unacknowledged until BasicAckAsync or
+            // BasicNackAsync is called. With the default prefetchCount of 0, basic.qos sets no limit
+            // on unacknowledged deliveries.
+            await model.BasicConsumeAsync(queueName, false, consumer).ConfigureAwait(false);
+        }
+        catch
+        {
+            // A declare or bind that the broker refuses closes what this call opened, as the
+            // caller never receives it.
+            if (model != null)
+                await model.DisposeAsync().ConfigureAwait(false);
+            await connection.DisposeAsync().ConfigureAwait(false);
+            throw;
+        }
 
         await Task.CompletedTask.ConfigureAwait(false);
 

@@ -21,7 +21,7 @@ public class RabbitMqService : IRabbitMqService
     {
         // The broker type must match "RabbitMq" ignoring case, otherwise it throws before any
         // connection attempt.
-        if (!_configuration.BrokerType.Equals("RabbitMq", StringComparison.CurrentCultureIgnoreCase))
+        if (!_configuration.BrokerType.Equals("RabbitMq", StringComparison.OrdinalIgnoreCase))
         {
             throw new InvalidOperationException("Broker type is not RabbitMq");
         }
