@@ -6,6 +6,7 @@ using Lorvevia.Core.Entities.Events;
 using Lorvevia.Core.Services;
 using Lorvevia.Core.Utilities.Interceptors;
 using MediatR;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
@@ -99,6 +100,16 @@ public class DomainEventAndTranslationTests
         var changes = ((GroupSaved)Assert.Single(GroupEventHandlers.Handled).Notification).Changes;
         Assert.Equal(("first", "renamed"), ((string, string))(changes.Changes["Name"].OriginalValue, changes.Changes["Name"].CurrentValue));
         Assert.Single(changes.Changes);
+
+        // A save that fails publishes none of its after-save events, then or with a later save.
+        GroupEventHandlers.Handled.Clear();
+        var broken = repository.Add(new Group { Name = null, Tenant = tenant, CreateDate = DateTime.UtcNow });
+        broken.AddDomainEvent(new GroupSaved(broken));
+        await Assert.ThrowsAsync<DbUpdateException>(() => repository.SaveChangesAsync());
+        context.Entry(broken).State = EntityState.Detached;
+        group.Description = "later";
+        await repository.SaveChangesAsync();
+        Assert.Empty(GroupEventHandlers.Handled);
     }
 
     [Fact]

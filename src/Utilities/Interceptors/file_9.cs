@@ -122,6 +122,14 @@ public class DispatchDomainEventsInterceptor : SaveChangesInterceptor, IScopedSe
         return await base.SavedChangesAsync(eventData, result, cancellationToken).ConfigureAwait(false);
     }
 
+    public override Task SaveChangesFailedAsync(DbContextErrorEventData eventData, CancellationToken cancellationToken = default)
+    {
+        // A failed save publishes none of its after-save events, then or with a later save.
+        _afterSaveEvents.Clear();
+        _propertyChanges.Clear();
+        return base.SaveChangesFailedAsync(eventData, cancellationToken);
+    }
+
     /// <summary>
     /// Null equals only null, and other values are compared with Equals. Two byte arrays with the
     /// same content are therefore unequal and count as a change.
