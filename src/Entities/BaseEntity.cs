@@ -1,12 +1,9 @@
-using System.ComponentModel.DataAnnotations;
-
 namespace Lorvevia.Core.Entities;
 
 /// <summary>
-/// Generic-key base entity; the key is virtual so derived entities can override its mapping.
+/// Entities deriving from this base get a long identifier.
 /// </summary>
-public class BaseEntity<T> : BaseEntityWithoutKey, IEntity
+public class BaseEntity : BaseEntity<long>
 {
-    [Key]
-    public virtual T Id { get; set; }
+
 }
