@@ -3,7 +3,7 @@ namespace Lorvevia.Core.Utilities.TaskScheduler.Hangfire
     /// <summary>
     /// Empty holder with no state or dependencies; it defines no recurring jobs.
     /// </summary>
-    public class BuildinRecurringJobs
+    public partial class BuildInRecurringJobs
     {
     }
 }
