@@ -63,7 +63,7 @@ public static class LinqExtensions
         CancellationToken cancellationToken = default)
     {
         // Set only by the translation-failure catch so the fallback runs outside the catch block.
-        var isQueryable = false;
+        var translationFailed = false;
 
         try
         {
@@ -85,7 +85,7 @@ public static class LinqExtensions
         catch (InvalidOperationException ex) when (ex.Message.Contains("could not be translated"))
         {
             // Query translation hatası varsa, client-side evaluation'a geç
-            isQueryable = true;
+            translationFailed = true;
         }
         catch (Exception ex)
         {
@@ -94,7 +94,7 @@ public static class LinqExtensions
             throw new LorveviaApiException(ApiExceptionType.InternalServerError, ex.Message, HttpStatusCode.InternalServerError);
         }
 
-        if (isQueryable)
+        if (translationFailed)
         {
             // Query translation hatası durumunda client-side evaluation
             try
@@ -137,7 +137,7 @@ public static class LinqExtensions
         int pageSize,
         CancellationToken cancellationToken = default)
     {
-        var isQueryable = false;
+        var translationFailed = false;
 
         try
         {
@@ -160,14 +160,14 @@ public static class LinqExtensions
         catch (InvalidOperationException ex) when (ex.Message.Contains("could not be translated"))
         {
             // Query translation hatası varsa, client-side evaluation'a geç
-            isQueryable = true;
+            translationFailed = true;
         }
         catch (Exception ex)
         {
             throw new LorveviaApiException(ApiExceptionType.InternalServerError, ex.Message, HttpStatusCode.InternalServerError);
         }
 
-        if (isQueryable)
+        if (translationFailed)
         {
             // Query translation hatası durumunda client-side evaluation
             try

@@ -87,16 +87,16 @@ public class ExceptionHandlingMiddleware
                 break;
             // A blank message falls back to the type's Value in both the log and the error list;
             // the status code comes from the exception.
-            case LorveviaApiException snappyEx:
-                _logger.LogError(snappyEx,
-                    string.IsNullOrWhiteSpace(snappyEx.Message) ? snappyEx.ApiExceptionType.Value : snappyEx.Message);
+            case LorveviaApiException apiException:
+                _logger.LogError(apiException,
+                    string.IsNullOrWhiteSpace(apiException.Message) ? apiException.ApiExceptionType.Value : apiException.Message);
                 apiResponse = _responseFactory.CreateErrorResponse<object>(
-                    $"Api exception: {snappyEx.ApiExceptionType.Value}",
+                    $"Api exception: {apiException.ApiExceptionType.Value}",
                     new List<string>(1)
                     {
-                        string.IsNullOrWhiteSpace(snappyEx.Message) ? snappyEx.ApiExceptionType.Value : snappyEx.Message
+                        string.IsNullOrWhiteSpace(apiException.Message) ? apiException.ApiExceptionType.Value : apiException.Message
                     },
-                    (int)snappyEx.StatusCode);
+                    (int)apiException.StatusCode);
                 break;
             case UnauthorizedAccessException unauthorizedEx:
                 _logger.LogError(unauthorizedEx, "Unauthorized");

@@ -25,7 +25,7 @@ public class ClaimService : IClaimService, IScopedService
 {
     #region Fields
 
-    private readonly ClaimsIdentity? _claimsPrincipal;
+    private readonly ClaimsIdentity? _claimsIdentity;
     private readonly HttpContext? _context;
     private readonly IFusionCache _cacheManager;
     private readonly ILogger<ClaimService> _logger;
@@ -45,12 +45,12 @@ public class ClaimService : IClaimService, IScopedService
     public ClaimService(IHttpContextAccessor httpContextAccessor, ILogger<ClaimService> logger)
     {
         _context = httpContextAccessor.HttpContext;
-        _claimsPrincipal = httpContextAccessor.HttpContext?.User.Identity as ClaimsIdentity;
+        _claimsIdentity = httpContextAccessor.HttpContext?.User.Identity as ClaimsIdentity;
         _logger = logger;
 
-        if (_context?.User.Identity?.IsAuthenticated == true && _claimsPrincipal != null)
+        if (_context?.User.Identity?.IsAuthenticated == true && _claimsIdentity != null)
         {
-            var claims = _claimsPrincipal.Claims.Select(selector: c => $"{c.Type}={c.Value}")
+            var claims = _claimsIdentity.Claims.Select(selector: c => $"{c.Type}={c.Value}")
                 .ToList();
             _logger.LogInformation(message: "ClaimService initialized with claims: {Claims}",
                 string.Join(separator: ", ", claims));
@@ -66,14 +66,14 @@ public class ClaimService : IClaimService, IScopedService
     ///     Gets the values of all claims of the given type.
     /// </summary>
     public List<string> Claims(string claimType) =>
-        _claimsPrincipal?.FindAll(type: claimType)
+        _claimsIdentity?.FindAll(type: claimType)
             .Select(selector: x => x.Value)
             .ToList() ?? [];
 
     /// <inheritdoc />
     public long GetUserId()
     {
-        var userId = _claimsPrincipal?.Claims
+        var userId = _claimsIdentity?.Claims
             .FirstOrDefault(predicate: x => x.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier")?.Value ?? "0";
 
         return Convert.ToInt64(value: userId, provider: CultureInfo.InvariantCulture);
@@ -81,7 +81,7 @@ public class ClaimService : IClaimService, IScopedService
 
     /// <inheritdoc />
     public List<long> GetTenantIds() =>
-        _claimsPrincipal?.Claims.Where(predicate: x => x.Type == "tenantIds")
+        _claimsIdentity?.Claims.Where(predicate: x => x.Type == "tenantIds")
             .Select(selector: x => Convert.ToInt64(value: x.Value, provider: CultureInfo.InvariantCulture))
             .ToList() ?? [];
 
@@ -89,14 +89,14 @@ public class ClaimService : IClaimService, IScopedService
     public long GetActiveTenantId()
     {
         using var scope = _lockObject.EnterScope();
-        var claim = _claimsPrincipal?.Claims.FirstOrDefault(predicate: x => x.Type == "activeTenantId");
+        var claim = _claimsIdentity?.Claims.FirstOrDefault(predicate: x => x.Type == "activeTenantId");
         var activeTenantId = Convert.ToInt64(value: claim?.Value ?? "0", provider: CultureInfo.InvariantCulture);
         
         // Log when returning 0 for authenticated users (indicates a problem)
         if (activeTenantId == 0 && _context?.User.Identity?.IsAuthenticated == true)
         {
             _logger.LogWarning(message: "GetActiveTenantId returned 0 for authenticated user. Available claims: {Claims}",
-                string.Join(separator: ", ", _claimsPrincipal?.Claims.Select(c => $"{c.Type}={c.Value}") ?? Array.Empty<string>()));
+                string.Join(separator: ", ", _claimsIdentity?.Claims.Select(c => $"{c.Type}={c.Value}") ?? Array.Empty<string>()));
         }
         
         _logger.LogInformation(message: "GetActiveTenantId returned: {TenantId} from claim: {ClaimValue}", activeTenantId, claim?.Value ?? "null");
@@ -108,7 +108,7 @@ public class ClaimService : IClaimService, IScopedService
     /// <inheritdoc />
     public void SwitchTenant(long tenantId)
     {
-        if (_claimsPrincipal == null)
+        if (_claimsIdentity == null)
         {
             using var nullLockScope = _lockObject.EnterScope();
             _logger.LogWarning(message: "SwitchTenant called but ClaimsIdentity is null");
@@ -116,13 +116,13 @@ public class ClaimService : IClaimService, IScopedService
         }
 
         using var scope = _lockObject.EnterScope();
-        var activeTenantClaim = _claimsPrincipal.Claims.FirstOrDefault(predicate: x => x.Type == "activeTenantId");
+        var activeTenantClaim = _claimsIdentity.Claims.FirstOrDefault(predicate: x => x.Type == "activeTenantId");
         var oldValue = activeTenantClaim?.Value ?? "null";
         
         if (activeTenantClaim != null)
-            _claimsPrincipal.RemoveClaim(claim: activeTenantClaim);
+            _claimsIdentity.RemoveClaim(claim: activeTenantClaim);
 
-        _claimsPrincipal.AddClaim(
+        _claimsIdentity.AddClaim(
             new Claim(type: "activeTenantId",
                 value: tenantId.ToString(provider: CultureInfo.InvariantCulture)));
         
@@ -132,7 +132,7 @@ public class ClaimService : IClaimService, IScopedService
 
     /// <inheritdoc />
     public List<long> GetOrganizationIds() =>
-        _claimsPrincipal?.Claims.Where(predicate: x => x.Type == "organizationIds")
+        _claimsIdentity?.Claims.Where(predicate: x => x.Type == "organizationIds")
             .Select(selector: x => Convert.ToInt64(value: x.Value, provider: CultureInfo.InvariantCulture))
             .ToList() ?? [];
 
@@ -140,7 +140,7 @@ public class ClaimService : IClaimService, IScopedService
     public long GetActiveOrganizationId()
     {
         using var scope = _lockObject.EnterScope();
-        var value = _claimsPrincipal?.Claims
+        var value = _claimsIdentity?.Claims
             .FirstOrDefault(predicate: x => x.Type == "activeOrganizationId")?.Value ?? "0";
 
         return Convert.ToInt64(value: value, provider: CultureInfo.InvariantCulture);
@@ -149,7 +149,7 @@ public class ClaimService : IClaimService, IScopedService
     /// <inheritdoc />
     public void SwitchOrganization(long organizationId)
     {
-        if (_claimsPrincipal == null)
+        if (_claimsIdentity == null)
         {
             using var nullLockScope = _lockObject.EnterScope();
             _logger.LogWarning(message: "SwitchOrganization called but ClaimsIdentity is null");
@@ -157,13 +157,13 @@ public class ClaimService : IClaimService, IScopedService
         }
 
         using var scope = _lockObject.EnterScope();
-        var activeOrgClaim = _claimsPrincipal.Claims.FirstOrDefault(predicate: x => x.Type == "activeOrganizationId");
+        var activeOrgClaim = _claimsIdentity.Claims.FirstOrDefault(predicate: x => x.Type == "activeOrganizationId");
         var oldValue = activeOrgClaim?.Value ?? "null";
         
         if (activeOrgClaim != null)
-            _claimsPrincipal.RemoveClaim(claim: activeOrgClaim);
+            _claimsIdentity.RemoveClaim(claim: activeOrgClaim);
 
-        _claimsPrincipal.AddClaim(
+        _claimsIdentity.AddClaim(
             new Claim(type: "activeOrganizationId",
                 value: organizationId.ToString(provider: CultureInfo.InvariantCulture)));
         
@@ -232,16 +232,16 @@ public class ClaimService : IClaimService, IScopedService
     public bool GetIsSuperAdmin()
     {
         if (_context == null) return true;
-        var result = _claimsPrincipal?.Claims.FirstOrDefault(predicate: x => x.Type == "isSuperAdmin")?.Value ?? "false";
+        var result = _claimsIdentity?.Claims.FirstOrDefault(predicate: x => x.Type == "isSuperAdmin")?.Value ?? "false";
         return Convert.ToBoolean(value: result, provider: CultureInfo.InvariantCulture);
     }
 
     /// <inheritdoc />
-    public string GetTimeZone() => _claimsPrincipal?.Claims.FirstOrDefault(predicate: x => x.Type == "timeZone")
+    public string GetTimeZone() => _claimsIdentity?.Claims.FirstOrDefault(predicate: x => x.Type == "timeZone")
         ?.Value ?? "Europe/Istanbul";
 
     /// <inheritdoc />
-    public string GetName() => _claimsPrincipal?.Claims
+    public string GetName() => _claimsIdentity?.Claims
         .FirstOrDefault(predicate: x => x.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name")?.Value ?? "";
 
     /// <inheritdoc />

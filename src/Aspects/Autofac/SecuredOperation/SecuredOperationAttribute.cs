@@ -44,27 +44,27 @@ public class SecuredOperationAttribute : MethodInterceptionAttribute
 
     protected override void OnBefore(IInvocation invocation)
     {
-        IClaimService? claimHelpers;
+        IClaimService? claimService;
         try
         {
             var httpContextAccess = ServiceTool.ServiceProvider.GetRequiredService<IHttpContextAccessor>();
             // Prefers the request-scoped claim service when a request is active, otherwise the
             // root provider's.
-            claimHelpers = httpContextAccess.HttpContext?.RequestServices != null
+            claimService = httpContextAccess.HttpContext?.RequestServices != null
                 ? httpContextAccess.HttpContext.RequestServices.GetRequiredService<IClaimService>()
                 : ServiceTool.ServiceProvider.GetRequiredService<IClaimService>();
         }
         catch (System.Exception)
         {
             // Any failure resolving from the request falls back to the root provider.
-            claimHelpers = ServiceTool.ServiceProvider.GetRequiredService<IClaimService>();
+            claimService = ServiceTool.ServiceProvider.GetRequiredService<IClaimService>();
         }
 
-        if (BypassAuthorization || claimHelpers.GetIsSuperAdmin())
+        if (BypassAuthorization || claimService.GetIsSuperAdmin())
             return;
 
-        var userId = claimHelpers.GetUserId();
-        var tenantId = claimHelpers.GetActiveTenantId();
+        var userId = claimService.GetUserId();
+        var tenantId = claimService.GetActiveTenantId();
         // A zero user or tenant id counts as unauthenticated.
         if (userId == 0 || tenantId == 0)
             throw new SecurityException("Authorizations Denied");
