@@ -61,9 +61,7 @@ public static class DateTimeExtensions
             var timeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(ianaTimeZone);
 
             // A wall-clock time skipped by a daylight saving jump is invalid and throws.
-            var utcDateTime = TimeZoneInfo.ConvertTimeToUtc(localDateTime, timeZoneInfo);
-
-            return utcDateTime;
+            return TimeZoneInfo.ConvertTimeToUtc(localDateTime, timeZoneInfo);
         }
         catch (TimeZoneNotFoundException)
         {

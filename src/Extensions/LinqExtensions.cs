@@ -236,9 +236,7 @@ public static class LinqExtensions
         }
 
         var lambda = Expression.Lambda<Func<T, bool>>(filterExpression, parameter);
-        query = query.Where(lambda);
-
-        return query;
+        return query.Where(lambda);
     }
 
     /// <summary>

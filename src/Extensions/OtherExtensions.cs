@@ -14,8 +14,7 @@ public static class OtherExtensions
 
         // Each keyword is removed wherever it occurs, case-sensitively and in this order, so
         // CreateOrderCommandHandler becomes Order.
-        var cacheKey = keys.Aggregate(typeName, (current, keyword) => current.Replace(keyword, string.Empty));
-        return cacheKey;
+        return keys.Aggregate(typeName, (current, keyword) => current.Replace(keyword, string.Empty));
     }
 
     public static Type GetInnermostNonGenericType(this Type type)

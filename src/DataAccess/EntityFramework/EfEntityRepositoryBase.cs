@@ -147,7 +147,7 @@ public class EfEntityRepositoryBase<TEntity, TContext> : IEntityRepository<TEnti
         {
             size = 10;
         }
-        var query = Context.Set<TEntity>().AsNoTracking().AsQueryable();
+        var query = Context.Set<TEntity>().AsNoTracking();
         if (includeEntities.Length > 0)
         {
             query = query.IncludeMultiple(includeEntities).AsSplitQuery();
@@ -189,7 +189,7 @@ public class EfEntityRepositoryBase<TEntity, TContext> : IEntityRepository<TEnti
         {
             size = 10;
         }
-        var query = Context.Set<TEntity>().AsNoTracking().AsQueryable();
+        var query = Context.Set<TEntity>().AsNoTracking();
         if (includeEntities.Length > 0)
         {
             query = query.IncludeMultiple(includeEntities).AsSplitQuery();
@@ -304,7 +304,7 @@ public class EfEntityRepositoryBase<TEntity, TContext> : IEntityRepository<TEnti
         {
             query = query.AsNoTracking();
         }
-        return await query.AsQueryable().FirstOrDefaultAsync(expression).ConfigureAwait(false);
+        return await query.FirstOrDefaultAsync(expression).ConfigureAwait(false);
     }
     private async Task<IEnumerable<TEntity>> GetInternalListAsync(Expression<Func<TEntity, bool>>? expression = null, string? linqFilterString = null, string? linqSortString = null, List<FilterDescriptor>? filters = null, List<OrderDescriptor> sorts = null, params Expression<Func<TEntity, object>>[] includeEntities)
     {

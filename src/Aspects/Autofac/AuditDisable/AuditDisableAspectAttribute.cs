@@ -158,7 +158,7 @@ namespace Lorvevia.Core.Aspects.Autofac.AuditDisable
             try
             {
                 // HttpContext varsa, RequestServices içinden al
-                var httpContextAccessor = serviceProvider.GetService<Microsoft.AspNetCore.Http.IHttpContextAccessor>();
+                var httpContextAccessor = serviceProvider.GetService<IHttpContextAccessor>();
                 // A request's own scope is tried first so the context is the one this request
                 // uses; any failure here falls through to the root provider below.
                 if (httpContextAccessor?.HttpContext?.RequestServices is IServiceProvider requestServices)

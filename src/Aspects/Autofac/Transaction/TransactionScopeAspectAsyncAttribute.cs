@@ -59,7 +59,7 @@ public class TransactionScopeAspectAsyncAttribute : MethodInterceptionAttribute
         }
         finally
         {
-            scope?.Dispose();
+            scope.Dispose();
         }
     }
 

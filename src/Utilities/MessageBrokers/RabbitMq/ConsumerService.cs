@@ -90,8 +90,6 @@ public class ConsumerService : IConsumerService
             throw;
         }
 
-        await Task.CompletedTask.ConfigureAwait(false);
-
         return Tuple.Create(connection, model);
     }
 
