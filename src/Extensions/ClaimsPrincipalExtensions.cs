@@ -40,12 +40,12 @@ public static class ClaimsPrincipalExtensions
 
     public static void AddName(this ICollection<Claim> claims, string name)
     {
-        claims.Add(new("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name", name));
+        claims.Add(new(ClaimTypes.Name, name));
     }
 
     public static void AddNameIdentifier(this ICollection<Claim> claims, string nameIdentifier)
     {
-        claims.Add(new("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier", nameIdentifier));
+        claims.Add(new(ClaimTypes.NameIdentifier, nameIdentifier));
     }
 
     public static void AddIsSuperAdmin(this ICollection<Claim> claims, bool isSuperAdmin)
@@ -55,7 +55,7 @@ public static class ClaimsPrincipalExtensions
 
     public static void AddNameUniqueIdentifier(this ICollection<Claim> claims, string nameUniqueIdentifier)
     {
-        claims.Add(new("http://schemas.microsoft.com/ws/2008/06/identity/claims/serialnumber", nameUniqueIdentifier));
+        claims.Add(new(ClaimTypes.SerialNumber, nameUniqueIdentifier));
     }
 
     /// <summary>
@@ -65,7 +65,7 @@ public static class ClaimsPrincipalExtensions
     {
         roles.ToList().ForEach(role =>
         {
-            claims.Add(new("http://schemas.microsoft.com/ws/2008/06/identity/claims/role", role));
+            claims.Add(new(ClaimTypes.Role, role));
         });
     }
 

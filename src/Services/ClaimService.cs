@@ -74,7 +74,7 @@ public class ClaimService : IClaimService, IScopedService
     public long GetUserId()
     {
         var userId = _claimsIdentity?.Claims
-            .FirstOrDefault(predicate: x => x.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier")?.Value ?? "0";
+            .FirstOrDefault(predicate: x => x.Type == ClaimTypes.NameIdentifier)?.Value ?? "0";
 
         return Convert.ToInt64(value: userId, provider: CultureInfo.InvariantCulture);
     }
@@ -242,7 +242,7 @@ public class ClaimService : IClaimService, IScopedService
 
     /// <inheritdoc />
     public string GetName() => _claimsIdentity?.Claims
-        .FirstOrDefault(predicate: x => x.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name")?.Value ?? "";
+        .FirstOrDefault(predicate: x => x.Type == ClaimTypes.Name)?.Value ?? "";
 
     /// <inheritdoc />
     public string GetRemoteIpAddress() => _context?.Connection.RemoteIpAddress?.ToString() ?? "UnknownIp";

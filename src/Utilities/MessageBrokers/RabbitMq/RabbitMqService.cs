@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Options;
 using RabbitMQ.Client;
+using Lorvevia.Core.Constants;
 using Lorvevia.Core.Settings;
 
 namespace Lorvevia.Core.Utilities.MessageBrokers.RabbitMq;
@@ -21,7 +22,7 @@ public class RabbitMqService : IRabbitMqService
     {
         // The broker type must match "RabbitMq" ignoring case, otherwise it throws before any
         // connection attempt.
-        if (!_configuration.BrokerType.Equals("RabbitMq", StringComparison.OrdinalIgnoreCase))
+        if (!_configuration.BrokerType.Equals(BrokerTypes.RabbitMq, StringComparison.OrdinalIgnoreCase))
         {
             throw new InvalidOperationException("Broker type is not RabbitMq");
         }
